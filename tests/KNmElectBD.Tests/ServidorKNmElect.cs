@@ -38,11 +38,11 @@ namespace KNmElectBD.Tests
                 throw new InvalidOperationException("KNmElectServer no inició");
         }
 
-        public KNmElect Conectar(string usuario = "ana", string clave = "secreta")
+        public KNmElect Conectar(string usuario = "ana")
         {
             var knm = new KNmElect();
             knm.Set_Appserver("127.0.0.1", Puerto);
-            Assert.Equal(0, knm.ProgramLogin(new object[] { usuario, clave }, out _, out _));
+            Assert.Equal(0, knm.ProgramLogin(new object[] { usuario, "secreta" }, out _, out _));
             return knm;
         }
 
