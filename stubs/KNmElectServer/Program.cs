@@ -1,11 +1,16 @@
 // Stand-in for the KNmElect application server, not the real server: a WCF service on Mono
 // that answers each call of IKNmElectWCF from the call's own input and its session, so that
-// KNmElect can be run and tested here. Start: mono KNmElectServer.exe HOST PORT
+// KNmElect can be run and tested here. Start: mono KNmElectServer.exe HOST PORT CERTIFICATE.pfx
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Runtime.Serialization;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -204,13 +209,90 @@ namespace KNmElectServer
         public void Validate(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase) { }
     }
 
+    // Mono's net.tcp has no TLS: this takes the client's preamble, answers its upgrade request
+    // with TLS under the server's certificate, and hands the preamble and the rest on to the service.
+    // Preamble records: 0x00 version, 0x01 mode, 0x02 via, 0x03 and 0x04 encoding, 0x09 upgrade
+    // request (answered by 0x0A), 0x0C end.
+    static class PuertaTls
+    {
+        public static void Atender(TcpClient cliente, int puertoServicio, X509Certificate2 certificado)
+        {
+            using (cliente)
+            using (var servicio = new TcpClient(IPAddress.Loopback.ToString(), puertoServicio))
+            {
+                Stream entrada = cliente.GetStream();
+                var preambulo = new MemoryStream();
+                bool cifrado = false;
+                int tipo;
+                while ((tipo = Leer(entrada, 1)[0]) != 0x0C)
+                {
+                    if (tipo > 0x04 && (tipo != 0x09 || cifrado))
+                        return;
+                    var resto = tipo == 0x00 ? Leer(entrada, 2) : tipo == 0x01 || tipo == 0x03 ? Leer(entrada, 1) : LeerTexto(entrada);
+                    if (tipo == 0x09)
+                    {
+                        entrada.WriteByte(0x0A);
+                        var tls = new SslStream(entrada);
+                        tls.AuthenticateAsServer(certificado);
+                        entrada = tls;
+                        cifrado = true;
+                        continue;
+                    }
+                    preambulo.WriteByte((byte)tipo);
+                    preambulo.Write(resto, 0, resto.Length);
+                }
+                if (!cifrado)
+                    return;
+                preambulo.WriteByte(0x0C);
+                var salida = servicio.GetStream();
+                salida.Write(preambulo.ToArray(), 0, (int)preambulo.Length);
+                var respuestas = new Thread(() => { try { salida.CopyTo(entrada); } catch (Exception) { } cliente.Close(); });
+                respuestas.Start();
+                try { entrada.CopyTo(salida); } catch (Exception) { }
+                servicio.Close();
+                respuestas.Join();
+            }
+        }
+
+        static byte[] Leer(Stream flujo, int largo)
+        {
+            var datos = new byte[largo];
+            for (int leidos = 0, n; leidos < largo; leidos += n)
+                if ((n = flujo.Read(datos, leidos, largo - leidos)) == 0)
+                    throw new EndOfStreamException();
+            return datos;
+        }
+
+        // A record's text with its length ahead of it, a 7-bit encoded int, as they came.
+        static byte[] LeerTexto(Stream flujo)
+        {
+            var registro = new MemoryStream();
+            int largo = 0, b, corrimiento = 0;
+            do
+            {
+                b = Leer(flujo, 1)[0];
+                registro.WriteByte((byte)b);
+                largo |= (b & 0x7F) << corrimiento;
+                corrimiento += 7;
+            } while ((b & 0x80) != 0);
+            registro.Write(Leer(flujo, largo), 0, largo);
+            return registro.ToArray();
+        }
+    }
+
     static class Program
     {
         static void Main(string[] args)
         {
             var direccion = string.Format("net.tcp://{0}:{1}/IKNmElectWCF", args[0], args[1]);
+            var certificado = new X509Certificate2(args[2], "");
+            var libre = new TcpListener(IPAddress.Loopback, 0);
+            libre.Start();
+            int puertoServicio = ((IPEndPoint)libre.LocalEndpoint).Port;
+            libre.Stop();
             var host = new ServiceHost(typeof(KNmElectServidor));
-            var punto = host.AddServiceEndpoint(typeof(IKNmElectWCF), new NetTcpBinding(SecurityMode.None), direccion);
+            var punto = host.AddServiceEndpoint(typeof(IKNmElectWCF), new NetTcpBinding(SecurityMode.None), direccion,
+                new Uri(string.Format("net.tcp://{0}:{1}/IKNmElectWCF", IPAddress.Loopback, puertoServicio)));
             foreach (var operacion in punto.Contract.Operations)
             {
                 operacion.Behaviors.Remove<DataContractSerializerOperationBehavior>();
@@ -218,8 +300,18 @@ namespace KNmElectServer
             }
             host.Description.Behaviors.Add(new ManejadorErrores());
             host.Open();
+            var escucha = new TcpListener(Dns.GetHostAddresses(args[0])[0], int.Parse(args[1]));
+            escucha.Start();
             Console.WriteLine("KNmElectServer escuchando en " + direccion);
-            Thread.Sleep(Timeout.Infinite);
+            while (true)
+            {
+                var cliente = escucha.AcceptTcpClient();
+                new Thread(() =>
+                {
+                    try { PuertaTls.Atender(cliente, puertoServicio, certificado); }
+                    catch (Exception error) { Console.Error.WriteLine(error.Message); }
+                }).Start();
+            }
         }
     }
 }

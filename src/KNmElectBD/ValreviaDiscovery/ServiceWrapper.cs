@@ -9,7 +9,9 @@ namespace ValreviaDiscovery
         public ServiceWrapper(string server, string port)
         {
             var direccion = new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", server, port, typeof(T).Name));
-            var fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), direccion);
+            var enlace = new NetTcpBinding(SecurityMode.Transport);
+            enlace.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
+            var fabrica = new ChannelFactory<T>(enlace, direccion);
             Channel = fabrica.CreateChannel();
         }
     }
