@@ -23,14 +23,14 @@ namespace KNmElectBD
         {
             try
             {
-                var result = com.AS_ApplyUpdates(ProviderName, (object)Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                     return DBNull.Value;
                 return result;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); var result = com.AS_ApplyUpdates(ProviderName, (object)Delta, MaxErrors, out ErrorCount, ref OwnerData); if (result == null)return DBNull.Value; return result; }
-            catch (TimeoutException) { InicializaServer(); var result = com.AS_ApplyUpdates(ProviderName, (object)Delta, MaxErrors, out ErrorCount, ref OwnerData); if (result == null)return DBNull.Value; return result; }
+            catch (CommunicationException) { InicializaServer(); var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (result == null)return DBNull.Value; return result; }
+            catch (TimeoutException) { InicializaServer(); var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (result == null)return DBNull.Value; return result; }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
@@ -154,7 +154,7 @@ namespace KNmElectBD
       if (((IClientChannel) this.com).State == CommunicationState.Faulted)
         ((IClientChannel) this.com).Abort();
       else
-        ((ICommunicationObject) (IClientChannel) this.com).Close();
+        ((IClientChannel) this.com).Close();
     }
 
     public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
@@ -189,7 +189,7 @@ namespace KNmElectBD
       {
         object[] dataOUT;
         int num = this.com.Generic(p_dataIN, out dataOUT);
-        pDataOUT = (object) dataOUT;
+        pDataOUT = dataOUT;
         return num;
       }
       catch (FaultException ex)
@@ -265,7 +265,7 @@ namespace KNmElectBD
         object[] pArrPrograma1 = (object[]) pArrPrograma;
         object[] dataOUT;
         this.com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
-        pDataOUT = (object) dataOUT;
+        pDataOUT = dataOUT;
       }
       catch (FaultException ex)
       {
