@@ -70,11 +70,10 @@ namespace KNmElectBD
             }
             try
             {
-                var result = com.AS_DataRequest(ProviderName, objArray);
-                return result;
+                return com.AS_DataRequest(ProviderName, objArray);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); var result = com.AS_DataRequest(ProviderName, objArray);return result; }
+            catch (CommunicationException) { InicializaServer(); return com.AS_DataRequest(ProviderName, objArray); }
             catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + this.Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
@@ -82,11 +81,10 @@ namespace KNmElectBD
         {
             try
             {
-                var result = com.AS_GetProviderNames();
-                return result;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); var result = com.AS_GetProviderNames(); return result; }
+            catch (CommunicationException) { InicializaServer(); return com.AS_GetProviderNames(); }
             catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + this.Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
@@ -94,11 +92,10 @@ namespace KNmElectBD
         {
             try
             {
-                var result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); var result = com.AS_GetParams(ProviderName, ref OwnerData); return result; }
+            catch (CommunicationException) { InicializaServer(); return com.AS_GetParams(ProviderName, ref OwnerData); }
             catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + this.Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
@@ -106,11 +103,10 @@ namespace KNmElectBD
         {
             try
             {
-                var result = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); var result = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); return result; }
+            catch (CommunicationException) { InicializaServer(); return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
             catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + this.Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
@@ -262,9 +258,8 @@ namespace KNmElectBD
     {
       try
       {
-        object[] pArrPrograma1 = (object[]) pArrPrograma;
         object[] dataOUT;
-        this.com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
+        this.com.BuscarPathProgramaArreglo((object[]) pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
         pDataOUT = dataOUT;
       }
       catch (FaultException ex)
@@ -289,8 +284,7 @@ namespace KNmElectBD
     {
       try
       {
-        object[] p_dataIN = (object[]) pDataIN;
-        return this.com.GenerarRMT(p_dataIN);
+        return this.com.GenerarRMT((object[]) pDataIN);
       }
       catch (FaultException ex)
       {
@@ -314,8 +308,7 @@ namespace KNmElectBD
     {
       try
       {
-        object[] p_dataIN = (object[]) pDataIN;
-        this.com.AsignaEmpresa(p_dataIN);
+        this.com.AsignaEmpresa((object[]) pDataIN);
       }
       catch (FaultException ex)
       {
